@@ -98,11 +98,11 @@ public class EnemyControl : MonoBehaviour
 	}
 
 	/// <summary>
-	/// A hit during stun is ignored, so one stun costs at most one life.
+	/// A hit during stun or dying is ignored, so one stun costs at most one life.
 	/// </summary>
 	public virtual void  Stunned()
 	{
-		if(stunTime > 0)
+		if(stunTime > 0 || deathTime > 0)
 			return;
 		AudioSource.PlayClipAtPoint(hitSound, transform.position);
 		//particle effect

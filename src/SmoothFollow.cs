@@ -15,7 +15,7 @@ public class SmoothFollow : MonoBehaviour
 	public float heightDamping = 2.0f;
 	/// <summary>
 	/// With rotation damping at zero the lerp fraction is zero, so the yaw never moves toward the
-	/// target's heading.
+	/// target's heading turned by lookAtAngle.
 	/// </summary>
 	public float rotationDamping = 0.0f;
 	public float lookAtAngle;
@@ -27,10 +27,10 @@ public class SmoothFollow : MonoBehaviour
 			return;
 		
 		// Calculate the current rotation angles
-		float wantedAngle = target.eulerAngles.y;
+		float wantedAngle = target.eulerAngles.y + lookAtAngle;
 		float wantedHeight = target.position.y + height;
 		
-		float currAngle = transform.eulerAngles.y + lookAtAngle;
+		float currAngle = transform.eulerAngles.y;
 		float currHeight = transform.position.y;
 		
 		// Dampen the rotation around the y-axis

@@ -304,8 +304,11 @@ public class GameTests
 		Assert.Equal(3, camera.position.x, 2);
 		Assert.Equal(0.25f, camera.position.z, 2);
 		Assert.InRange(camera.position.y, 2.51f, 3);
+		((SmoothFollow)camera.GetComponent(typeof(SmoothFollow))).lookAtAngle = 7;
 		Run("wait 5");
 		Assert.Equal(4.5f, camera.position.y, 2);
+		Assert.Equal(3, camera.position.x, 2);
+		Assert.Equal(0.25f, camera.position.z, 2);
 	}
 
 	[Fact]

@@ -253,7 +253,7 @@ public class GameController : MonoBehaviour
 			if(gunSpawnTimer <= 0)
 			{
 				//spawn items at random places
-				Transform item = ((Transform)(UnityEngine.Object.Instantiate(pickupPrefabs[UnityEngine.Random.Range(0, pickupPrefabs.Length)], FindItemSpawnPoint().position + Vector3.up, transform.rotation)));
+				Transform item = (Transform)UnityEngine.Object.Instantiate(pickupPrefabs[UnityEngine.Random.Range(0, pickupPrefabs.Length)], FindItemSpawnPoint().position + Vector3.up, transform.rotation);
 				
 				spawnedItems.Add(item);
 				AudioSource.PlayClipAtPoint(itemSpawnSound, transform.position); //play sound effect
@@ -291,7 +291,7 @@ public class GameController : MonoBehaviour
 	{
 		// Player contact counts only during an active kick or punch; any bullet contact always
 		// counts.
-		if((thingHit.tag == "Player" && (playerControl.kickTime > 0 || playerControl.punchTime > 0) || thingHit.tag == "bullet"))
+		if(thingHit.tag == "Player" && (playerControl.kickTime > 0 || playerControl.punchTime > 0) || thingHit.tag == "bullet")
 		{
 			((EnemyControl)enemy.GetComponent("EnemyControl")).Stunned();
 			if(thingHit.tag == "Player")
@@ -313,7 +313,7 @@ public class GameController : MonoBehaviour
 	{
 		// Falls back to an enemy spawn point when the chosen pickup point is within 10 units of
 		// the player.
-		Transform randomLocation = (pickupLocations[UnityEngine.Random.Range(0, pickupLocations.length)]) as Transform;
+		Transform randomLocation = pickupLocations[UnityEngine.Random.Range(0, pickupLocations.length)] as Transform;
 		if(Vector3.Distance(randomLocation.position, player.position) < 10) //inelegant!
 			randomLocation = FindSpawnPoint();
 		
@@ -324,7 +324,7 @@ public class GameController : MonoBehaviour
 	{
 		// Retries recursively until a point at least 10 units from the player is drawn; if none
 		// qualifies this never returns.
-		Transform randomLocation = (spawnLocations[UnityEngine.Random.Range(0, spawnLocations.length)]) as Transform;
+		Transform randomLocation = spawnLocations[UnityEngine.Random.Range(0, spawnLocations.length)] as Transform;
 		if(Vector3.Distance(randomLocation.position, player.position) < 10) //inelegant!
 			randomLocation = FindSpawnPoint();
 		
@@ -334,7 +334,7 @@ public class GameController : MonoBehaviour
 	public virtual void  SpawnEnemy()
 	{
 		Transform spawnLocation = FindSpawnPoint();
-		Transform enemy = ((Transform)(UnityEngine.Object.Instantiate(enemyPrefabs[UnityEngine.Random.Range(0, enemyPrefabs.Length)], spawnLocation.position, transform.rotation)));
+		Transform enemy = (Transform)UnityEngine.Object.Instantiate(enemyPrefabs[UnityEngine.Random.Range(0, enemyPrefabs.Length)], spawnLocation.position, transform.rotation);
 		
 		enemies.Add(enemy);
 	}
@@ -413,9 +413,7 @@ public class GameController : MonoBehaviour
 
 	public virtual void  OnGUI()
 	{
-		bool displayText = true;
-		
-		if((gameState == "paused" || gameState == "play"))
+		if(gameState == "paused" || gameState == "play")
 		{
 			// Positions use a 2048 by 1536 reference layout scaled to the screen, so the button
 			// stays in the top-right corner.
@@ -493,7 +491,7 @@ public class GameController : MonoBehaviour
 			GUI.Box(new Rect(0, 0, Screen.width, Screen.height), string.Empty, gameOverStyle);
 				
 			//label
-			if(displayLabel == displayText)
+			if(displayLabel)
 				GUI.Label(new Rect(656 * Screen.width/1024, 518 * Screen.height/768, 400 * Screen.width/1536, 100 * Screen.height/2048), string.Empty + score, customScoreLabel);
 			
 			GUI.Label(new Rect(656 * Screen.width/1024, 388 * Screen.height/768, 400 * Screen.width/1536, 100 * Screen.height/2048), string.Empty + highScore, customScoreLabel);

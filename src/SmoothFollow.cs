@@ -37,7 +37,7 @@ public class SmoothFollow : MonoBehaviour
 		currAngle = Mathf.LerpAngle(currAngle, wantedAngle, rotationDamping * Time.deltaTime);
 		
 		// Dampen the height
-		currHeight = Mathf.Lerp(currHeight, wantedHeight, heightDamping * Time.deltaTime);;
+		currHeight = Mathf.Lerp(currHeight, wantedHeight, heightDamping * Time.deltaTime);
 		
 		// Convert the angle into a rotation
 		Quaternion currRotation = Quaternion.Euler(0, currAngle, 0);

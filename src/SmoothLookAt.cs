@@ -15,7 +15,7 @@ public class SmoothLookAt : MonoBehaviour
 
 	public virtual void LateUpdate()
 	{
-		if ((bool)target)
+		if (target)
 		{
 			if (smooth)
 			{

@@ -92,9 +92,9 @@ public class EnemyControl : MonoBehaviour
 		gameController.EnemyHitSomething(transform, collision.transform);
 	}
 
-	public virtual void  OnTriggerStay( Collider collision  )
+	public virtual void  OnTriggerStay( Collider other  )
 	{
-		gameController.EnemyHitSomething(transform, collision.transform);
+		gameController.EnemyHitSomething(transform, other.transform);
 	}
 
 	/// <summary>
